@@ -11,6 +11,17 @@ public class UserHeroStats
 }
 
 /// <summary>
+/// How a locked hero is unlocked: cash, a store purchase, cash else a purchase, or a reached level.
+/// </summary>
+public enum HeroUnlockCriteria
+{
+    VirtualCurrency,
+    IAP,
+    Both,
+    LevelBased
+}
+
+/// <summary>
 /// Unlock rule for one hero. primaryUnlockValue holds a cash price, a level number, or an IAP
 /// product index depending on unlockCriteria; secondaryUnlockValue is the IAP product used by Both.
 /// </summary>
