@@ -369,6 +369,7 @@ public class MenuTests
         host.StandardInput.Close();
         string[] screens = host.StandardOutput.ReadToEnd().Split(Environment.NewLine + Environment.NewLine);
         host.WaitForExit();
+        Directory.Delete(folder, true);
 
         Assert.Contains("Cash: " + string.Format("{0:C0}", 150), screens[0]);
         Assert.Contains("Hero model: Hero 2", screens[1]);
