@@ -39,8 +39,8 @@ public class UserHeroSelection : MonoBehaviour
         {
             for (int i = 0; i < userHeroes.Length; i++)
             {
-                PlayerPrefs.SetInt("upgradeValClip" + (i), 0);
-                PlayerPrefs.SetInt("upgradeValZoom" + (i), 0);
+                PlayerPrefs.SetInt("upgradeValClip" + i, 0);
+                PlayerPrefs.SetInt("upgradeValZoom" + i, 0);
                 PlayerPrefs.SetInt("Init", 1);
             }
         }
@@ -160,7 +160,7 @@ public class UserHeroSelection : MonoBehaviour
 
             for (int i = 0; i < userHeroes.Length; i++)
             {
-                userHeroes[i] = heroRepoTransform.transform.GetChild(i).gameObject;
+                userHeroes[i] = heroRepoTransform.GetChild(i).gameObject;
             }
         }
     }
@@ -193,12 +193,12 @@ public class UserHeroSelection : MonoBehaviour
         if (UserHeroController.SharedInstance.IsUserHeroUnlocked(selectedHero))
         {
             selectButton.gameObject.SetActive(true);
-            unlockButton.gameObject.SetActive(false);
+            unlockButton.SetActive(false);
         }
         else
         {
             selectButton.gameObject.SetActive(false);
-            unlockButton.gameObject.SetActive(true);
+            unlockButton.SetActive(true);
         }
 
         if (UserHeroController.SharedInstance.IsUserHeroUnlocked(selectedHero))

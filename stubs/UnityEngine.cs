@@ -132,7 +132,6 @@ namespace UnityEngine
         public bool activeSelf { get; internal set; } = true;
         public string tag = "Untagged";
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
 
         public GameObject(string name) : this(name, true) { }
 
